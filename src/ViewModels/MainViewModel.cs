@@ -132,6 +132,7 @@ public partial class MainViewModel : ObservableObject
 
         try
         {
+            // 압축 해제와 복사도 UI 스레드 밖에서 실행하고, 진행률은 UI 스레드로 전달됩니다.
             await Task.Run(() => _applier.ApplyPatchAsync(_gameFolder!, _metadata!, _zipData!, progress));
             State = PatcherState.Success;
         }
