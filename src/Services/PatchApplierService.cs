@@ -45,7 +45,8 @@ public class PatchApplierService
             // 2. 대상 폴더 준비 (기존 폴더 내용 삭제, 예외 파일 제외)
             progress?.Report(("대상 폴더 준비 중...", 20));
 
-            HashSet<string> exceptionsSet = metadata.Exceptions.ToHashSet(StringComparer.OrdinalIgnoreCase);
+            // Exception entries may use either separator; they are compared with '/' throughout.
+            HashSet<string> exceptionsSet = metadata.Exceptions.Select(e => e.Replace('\\', '/')).ToHashSet(StringComparer.OrdinalIgnoreCase);
             int totalFiles = metadata.Files.Count;
             int processedFiles = 0;
 
@@ -172,6 +173,7 @@ public class PatchApplierService
 
     private bool IsException(string relativePath, HashSet<string> exceptions)
     {
+        relativePath = relativePath.Replace('\\', '/');
         if (exceptions.Contains(relativePath))
             return true;
 

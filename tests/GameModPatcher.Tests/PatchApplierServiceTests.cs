@@ -11,18 +11,19 @@ public class PatchApplierServiceTests
     private readonly PatchApplierService _applier = new();
 
     [Fact]
-    public async Task ApplyPatchAsync_KeepsExceptionsInAnyCaseAndRemovesEmptiedFolders()
+    public async Task ApplyPatchAsync_KeepsExceptionsInAnyCaseAndSeparatorAndRemovesEmptiedFolders()
     {
         string game = TestPatch.NewFolder();
-        TestPatch.WriteFiles(game, "data/keep.ini", "data/saves/slot1.sav", "data/old/old.txt");
+        TestPatch.WriteFiles(game, "data/keep.ini", "data/saves/slot1.sav", "data/sub/deep.ini", "data/old/old.txt");
         Directory.CreateDirectory(Path.Combine(game, "data/saves/empty"));
-        var metadata = new PatchMetadata { TargetFolders = { "data" }, Exceptions = { "DATA/Keep.ini", "Data/SAVES" } };
+        var metadata = new PatchMetadata { TargetFolders = { "data" }, Exceptions = { "DATA/Keep.ini", "Data/SAVES", "data\\sub\\deep.ini" } };
 
         await _applier.ApplyPatchAsync(game, metadata, TestPatch.Zip("data/new.txt"));
 
         Assert.True(File.Exists(Path.Combine(game, "data/keep.ini")));
         Assert.True(File.Exists(Path.Combine(game, "data/saves/slot1.sav")));
         Assert.True(Directory.Exists(Path.Combine(game, "data/saves/empty")));
+        Assert.True(File.Exists(Path.Combine(game, "data/sub/deep.ini")));
         Assert.False(Directory.Exists(Path.Combine(game, "data/old")));
     }
 
