@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using GameModPatcher.Models;
+using GameModPatcher.Models.Enums;
 using Microsoft.Win32;
 
 namespace GameModPatcher.Services;
@@ -22,10 +23,10 @@ public class GameLocatorService
         // value yields null.
         return metadata.GameType switch
         {
-            Models.Enums.GameSourceType.Steam => LocateSteamGame(metadata.SteamAppId),
-            Models.Enums.GameSourceType.AppData => ExpandAndVerifyPath(metadata.CustomGamePath, metadata.TargetExeRelativePath),
-            Models.Enums.GameSourceType.UserProfile => ExpandAndVerifyPath(metadata.CustomGamePath, metadata.TargetExeRelativePath),
-            Models.Enums.GameSourceType.Custom => ExpandAndVerifyPath(metadata.CustomGamePath, metadata.TargetExeRelativePath),
+            GameSourceType.Steam => LocateSteamGame(metadata.SteamAppId),
+            GameSourceType.AppData => ExpandAndVerifyPath(metadata.CustomGamePath, metadata.TargetExeRelativePath),
+            GameSourceType.UserProfile => ExpandAndVerifyPath(metadata.CustomGamePath, metadata.TargetExeRelativePath),
+            GameSourceType.Custom => ExpandAndVerifyPath(metadata.CustomGamePath, metadata.TargetExeRelativePath),
             _ => null
         };
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using GameModPatcher.Models;
 using System.Text.Json;
 
@@ -40,8 +41,8 @@ public class PatchDataExtractor
         byte[] fileData = File.ReadAllBytes(patchDataPath);
 
         // 마커 위치 찾기
-        byte[] startMarker = System.Text.Encoding.UTF8.GetBytes(StartMarker);
-        byte[] endMarker = System.Text.Encoding.UTF8.GetBytes(EndMarker);
+        byte[] startMarker = Encoding.UTF8.GetBytes(StartMarker);
+        byte[] endMarker = Encoding.UTF8.GetBytes(EndMarker);
 
         int startIndex = FindPattern(fileData, startMarker);
         if (startIndex < 0)
@@ -116,7 +117,7 @@ public class PatchDataExtractor
         }
 
         byte[] jsonData = fileData[jsonContentStart..jsonEnd];
-        string jsonString = System.Text.Encoding.UTF8.GetString(jsonData);
+        string jsonString = Encoding.UTF8.GetString(jsonData);
         PatchMetadata? metadata = JsonSerializer.Deserialize<PatchMetadata>(jsonString);
 
         // Zip 데이터 추출
