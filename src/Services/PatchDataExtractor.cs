@@ -60,7 +60,6 @@ public class PatchDataExtractor
 
         // JSON 데이터 추출
         int jsonContentStart = startIndex + startMarker.Length;
-        int jsonContentEnd = endIndex;
 
         // JSON 객체의 끝을 찾기 (중괄호 매칭)
         int braceCount = 0;
@@ -70,7 +69,7 @@ public class PatchDataExtractor
 
         // Brace matching with string and escape tracking finds where the JSON object ends, because
         // zip bytes follow it before the end marker.
-        for (int i = jsonContentStart; i < jsonContentEnd; i++)
+        for (int i = jsonContentStart; i < endIndex; i++)
         {
             // Bytes are treated as single chars; multi-byte UTF-8 never matches the ASCII braces
             // or quotes tested here.
@@ -122,9 +121,8 @@ public class PatchDataExtractor
 
         // Zip 데이터 추출
         int zipStart = jsonEnd + 4; // JSON 끝 + \r\n\r\n
-        int zipEnd = endIndex;
 
-        int zipLength = zipEnd - zipStart;
+        int zipLength = endIndex - zipStart;
         byte[]? zipData = null;
 
         // A zero or negative length yields a null zip while the metadata is still returned.
